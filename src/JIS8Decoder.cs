@@ -521,6 +521,8 @@ namespace VelleDex {
                 dictionary = new Dictionary<CharTableCode, CharTable>();
                 defaultTable = new NotImplementedTable();
                 output = new StringBuilder();
+                // KanjiTable uses code page 20932, which the runtime may only offer through this provider.
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
                 // Several CharTableCode names share a value (Kanji and DRCS2, Eisuu and DRCSA,
                 // JISX0201Katakana and DRCS9). Keys compare by value, so a cast byte of 0x42
