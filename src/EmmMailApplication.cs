@@ -318,7 +318,12 @@ namespace VelleDex {
             finally {
                 // The streams are closed on every path, including the null return.
                 if (ds != null) {
-                    ds.Close();
+                    try {
+                        ds.Close();
+                    }
+                    catch (CryptographicException) {
+                        // A stream that failed to decrypt fails again as it closes.
+                    }
                 }
                 if (srcMemory != null) {
                     srcMemory.Close();
