@@ -30,8 +30,8 @@ namespace VelleDex {
             this.host = host;
             // LoadEmmMail fills this list and sorts it so that index 0 is the newest mail.
             this.mailList = new ArrayListDataSet();
-            // One decoder is reused for every mail. Decode clears its output but not its G sets or
-            // GL/GR, so each mail starts from the shift state the previous one left.
+            // One decoder is reused for every mail; each Decode starts from the initial G sets,
+            // GL and GR.
             this.jis8decoder = new JIS8Decoder();
         }
 

@@ -185,22 +185,17 @@ namespace VelleDex {
         private CharTable G2;
         private CharTable G3;
 
-        /// コンストラクタ
-        public JIS8Decoder() {
-            // These sets are assigned only here. Decode does not restore them, so each call starts
-            // from the state the previous call left.
+        /// JIS8デコード処理
+        ///
+        /// JIS8バイト列を文字列に変換する。
+        public String Decode(byte[] buf) {
+            // Each call starts from the initial sets, whatever the previous call left.
             G0 = CharTable.LookUpGSetTable(CharTableCode.Kanji);
             G1 = CharTable.LookUpGSetTable(CharTableCode.Eisuu);
             G2 = CharTable.LookUpGSetTable(CharTableCode.Hiragana);
             G3 = CharTable.LookUpGSetTable(CharTableCode.Katakana);
             GL = G0;
             GR = G2;
-        }
-
-        /// JIS8デコード処理
-        ///
-        /// JIS8バイト列を文字列に変換する。
-        public String Decode(byte[] buf) {
             // The output buffer is static and shared by every decoder, so it is cleared at the
             // start of each call.
             CharTable.Initialize();
@@ -631,7 +626,7 @@ namespace VelleDex {
         // ひらがなテーブル
         internal class HiraganaTable : CharTable {
             private static string[] ARIBHiragana = {
-                "　", "　", "　", "ヽ", "ヾ", "ー", "。", "「", "」", "、", "・",
+                "　", "　", "　", "ゝ", "ゞ", "ー", "。", "「", "」", "、", "・",
             };
 
             internal override void ProcessInput(byte b) {
