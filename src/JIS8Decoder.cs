@@ -516,7 +516,7 @@ namespace VelleDex {
                 dictionary = new Dictionary<CharTableCode, CharTable>();
                 defaultTable = new NotImplementedTable();
                 output = new StringBuilder();
-                // KanjiTable uses code page 20932, which the runtime may only offer through this provider.
+                // KanjiTable asks for code page 20932, which Mono offers only through this provider.
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
                 // Several CharTableCode names share a value (Kanji and DRCS2, Eisuu and DRCSA,
