@@ -45,6 +45,13 @@ namespace VelleDex.Tests {
             return names;
         }
 
+        /// Selects a mail and deletes it, answering the dialog with answer.
+        private static void Delete(EmmMailApplication application, int index, string answer) {
+            ((MailItem)application.MailList[index]).Select();
+            Console.SetIn(new StringReader(answer + "\n"));
+            application.DeleteMail();
+        }
+
         [Fact]
         public void ReadListsNewestFirstAndLeavesOutBadMails() {
             StoreThree();
@@ -88,10 +95,7 @@ namespace VelleDex.Tests {
         public void DeleteCancelledKeepsTheMail() {
             StoreThree();
             EmmMailApplication application = Launcher.Start(new AddInHost());
-            ((MailItem)application.MailList[1]).Select();
-            Console.SetIn(new StringReader("Cancel\n"));
-
-            application.DeleteMail();
+            Delete(application, 1, "Cancel");
 
             Assert.Equal(3, application.MailList.Count);
             Assert.NotEmpty(StoredValue("card2", "mid"));
@@ -101,10 +105,7 @@ namespace VelleDex.Tests {
         public void DeleteEmptiesTheValueAndSelectsTheNewestLeft() {
             StoreThree();
             EmmMailApplication application = Launcher.Start(new AddInHost());
-            ((MailItem)application.MailList[0]).Select();
-            Console.SetIn(new StringReader("Ok\n"));
-
-            application.DeleteMail();
+            Delete(application, 0, "Ok");
 
             Assert.Empty(StoredValue("card1", "new"));
             Assert.Equal(new[] { "亜", "AB" }, Titles(application));
@@ -117,10 +118,7 @@ namespace VelleDex.Tests {
             Store("card2", "mid", Newest, "3021");
             application = Launcher.Start(new AddInHost());
             List<string> names = Announced(application);
-            ((MailItem)application.MailList[0]).Select();
-            Console.SetIn(new StringReader("ok\n"));
-
-            application.DeleteMail();
+            Delete(application, 0, "ok");
 
             Assert.True(application.MailEmpty);
             Assert.Contains("MailEmpty", names);
