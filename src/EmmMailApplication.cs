@@ -223,8 +223,7 @@ namespace VelleDex {
                     // Each subkey name is a card id, and each value under it is one mail named by
                     // its mail id.
                     foreach (string cardId in reg.GetSubKeyNames()) {
-                        RegistryKey mailReg = reg.OpenSubKey(cardId);
-                        using (mailReg) {
+                        using (RegistryKey mailReg = reg.OpenSubKey(cardId)) {
                             if (mailReg == null) {
                                 continue;
                             }
@@ -241,10 +240,9 @@ namespace VelleDex {
                                 if (byteBuf == null) {
                                     continue;
                                 }
-                                long ticks = 0;
-                                string mailBody = string.Empty;
-                                bool success = ParseMail(byteBuf, out ticks, out mailBody);
-                                if (success) {
+                                long ticks;
+                                string mailBody;
+                                if (ParseMail(byteBuf, out ticks, out mailBody)) {
                                     // Only mails whose XML and body decoded are listed; the others
                                     // are left out without notice.
                                     mailList.Add(new MailItem(this, cardId, mailId, ticks, mailBody));
