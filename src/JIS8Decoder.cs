@@ -203,26 +203,26 @@ namespace VelleDex {
             while (jis8input.Count > 0) {
                 byte b = jis8input.Dequeue();
                 // 0x0F (LS0) and 0x0E (LS1) lock G0 or G1 into GL until the next shift.
-                if(b == 0x0f) {
+                if (b == (byte)ControlCode.LS0) {
                     GL = G0;
                 }
-                else if (b == 0x0e) {
+                else if (b == (byte)ControlCode.LS1) {
                     GL = G1;
                 }
                 // SS2
-                else if (b == 0x19) {
+                else if (b == (byte)ControlCode.SS2) {
                     HandleSingleShift(G2);
                 }
                 // SS3
-                else if (b == 0x1D) {
+                else if (b == (byte)ControlCode.SS3) {
                     HandleSingleShift(G3);
                 }
                 // ESC
-                else if (b == 0x1B) {
+                else if (b == (byte)ControlCode.ESC) {
                     HandleESC();
                 }
                 // CR
-                else if (b == 0x0D) {
+                else if (b == (byte)ControlCode.APR) {
                     // 0x0D is checked before the control-code branch, so it becomes a line break
                     // rather than being skipped as APR.
                     CharTable.Append(System.Environment.NewLine);
@@ -237,7 +237,7 @@ namespace VelleDex {
                 else if (0xA0 < b && b < 0xff) {
                     // For example, 0xB0 reaches the GR table as 0x30. 0xA0 and 0xFF match neither
                     // range nor ControlCode, so they are dropped.
-                    GR.ProcessInput((byte)(b & (byte)0x7F));
+                    GR.ProcessInput((byte)(b & 0x7F));
                 }
                 // 表示不要な制御文字を受信
                 else if (Enum.IsDefined(typeof(ControlCode), b)) {
@@ -262,7 +262,7 @@ namespace VelleDex {
                     tempGL.ProcessInput(n2);
                 }
                 else if (0xA0 < n2 && n2 < 0xff) {
-                    this.GR.ProcessInput((byte)(n2 & (byte)0x7F));
+                    this.GR.ProcessInput((byte)(n2 & 0x7F));
                 }
             }
         }
@@ -366,7 +366,6 @@ namespace VelleDex {
             byte c0 = 0;
             byte c1 = 0;
             byte c2 = 0;
-            byte c3 = 0;
             // Each step reads one more byte and tries the longer form, keeping earlier bytes in
             // c0-c2. For example, ESC 24 29 42 fails the 1- and 2-byte forms because 0x29 is not a
             // final byte, then sets G1 by the 3-byte form. A sequence matching no form consumes up
@@ -380,7 +379,7 @@ namespace VelleDex {
             if (jis8input.Count > 0 && this.HandleESC(c0, c1, c2 = jis8input.Dequeue())) {
                 return;
             }
-            if (jis8input.Count > 0 && this.HandleESC(c0, c1, c2, c3 = jis8input.Dequeue())) {
+            if (jis8input.Count > 0 && this.HandleESC(c0, c1, c2, jis8input.Dequeue())) {
                 return;
             }
         }
