@@ -570,7 +570,7 @@ namespace VelleDex {
         // KANJIテーブル
         internal class KanjiTable : CharTable {
             // 漢字変換のためのエンコーディング
-            private readonly Encoding encEncoding = Encoding.GetEncoding(20932);
+            private readonly Encoding encoding = Encoding.GetEncoding(20932);
             // 2バイトのバッファー
             private byte[] buf = new byte[2];
 
@@ -587,7 +587,7 @@ namespace VelleDex {
                 else {
                     this.buf[1] = (byte)(b | 0x80);
                     CharTable.Append(
-                        encEncoding.GetString(this.buf));
+                        encoding.GetString(this.buf));
                     // Reset so that the next byte starts a new pair.
                     this.buf[0] = 0x00;
                     this.buf[1] = 0x00;
