@@ -143,8 +143,8 @@ namespace VelleDex {
             }
             const Int32 dialogTimeout = 10000;
             const Boolean dialogDefaultButton = true;
-            // Waits up to 10000 ms with a default button. Any result other than Cancel goes on to
-            // delete.
+            // Waits up to 10000 ms with a default button. Only Ok goes on to delete; Cancel, a
+            // timeout or a dialog closed without a button keeps the mail.
             DialogResult result = MediaCenterEnvironment.Dialog(
                 Resources.DialogMessage,
                 Resources.DialogCaption,
@@ -154,7 +154,7 @@ namespace VelleDex {
                 null,
                 delegate(DialogResult dialogResult) { }
             );
-            if (DialogResult.Cancel == result) {
+            if (DialogResult.Ok != result) {
                 return;
             }
 

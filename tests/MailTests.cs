@@ -92,10 +92,12 @@ namespace VelleDex.Tests {
         }
 
         [Fact]
-        public void DeleteCancelledKeepsTheMail() {
+        public void DeleteCancelledOrClosedKeepsTheMail() {
             StoreThree();
             EmmMailApplication application = Launcher.Start(new AddInHost());
             Delete(application, 1, "Cancel");
+            // A dialog closed without a button, as by its timeout, deletes nothing either.
+            Delete(application, 1, "");
 
             Assert.Equal(3, application.MailList.Count);
             Assert.NotEmpty(StoredValue("card2", "mid"));

@@ -5,6 +5,8 @@ using System;
 namespace Microsoft.MediaCenter {
     /// ダイアログの結果
     public enum DialogResult {
+        /// ボタンなしで閉じた
+        None,
         /// OK
         Ok,
         /// キャンセル
@@ -26,14 +28,15 @@ namespace Microsoft.MediaCenter {
     public class MediaCenterEnvironment {
         /// <summary>
         /// Shows caption, text and buttons on the console and reads the button typed. A line that
-        /// names none of the buttons answers Cancel. Timeout, modality and image are not used.
+        /// names none of the buttons, or the end of input, closes the dialog with no button: None.
+        /// Timeout, modality and image are not used.
         /// </summary>
         public DialogResult Dialog(string text, string caption, object[] buttons, int timeout,
                                    bool modal, string imagePath, DialogClosedCallback callback) {
             Console.WriteLine("[{0}] {1}", caption, text);
             Console.WriteLine(string.Join(" / ", Array.ConvertAll(buttons, Convert.ToString)));
             string typed = (Console.ReadLine() ?? string.Empty).Trim();
-            DialogResult result = DialogResult.Cancel;
+            DialogResult result = DialogResult.None;
             foreach (object button in buttons) {
                 if (string.Equals(button.ToString(), typed, StringComparison.OrdinalIgnoreCase)) {
                     result = (DialogResult)Enum.Parse(typeof(DialogResult), button.ToString());
