@@ -191,6 +191,8 @@ namespace VelleDex {
                 }
                 catch (SecurityException) {
                 }
+                catch (UnauthorizedAccessException) {
+                }
                 catch (ArgumentException) {
                 }
                 catch (IOException) {
