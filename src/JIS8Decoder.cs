@@ -176,14 +176,16 @@ namespace VelleDex {
         /// 符号集合
         private CharTable GR;
         /// <summary>
-        /// GL and GR hold a table object, not a link to a G slot. Changing G0-G3 by ESC does not
-        /// affect GL or GR until the next locking shift.
+        /// GL and GR hold the table of the G slot that glSlot and grSlot number. An ESC that
+        /// designates a new set into that slot changes GL or GR at once.
         /// </summary>
         private CharTable GL;
         private CharTable G0;
         private CharTable G1;
         private CharTable G2;
         private CharTable G3;
+        private int glSlot;
+        private int grSlot;
 
         /// JIS8デコード処理
         ///
@@ -196,6 +198,8 @@ namespace VelleDex {
             G3 = CharTable.LookUpGSetTable(CharTableCode.Katakana);
             GL = G0;
             GR = G2;
+            glSlot = 0;
+            grSlot = 2;
             // The output buffer is static and shared by every decoder, so it is cleared at the
             // start of each call.
             CharTable.Initialize();
@@ -205,9 +209,11 @@ namespace VelleDex {
                 // 0x0F (LS0) and 0x0E (LS1) lock G0 or G1 into GL until the next shift.
                 if (b == (byte)ControlCode.LS0) {
                     GL = G0;
+                    glSlot = 0;
                 }
                 else if (b == (byte)ControlCode.LS1) {
                     GL = G1;
+                    glSlot = 1;
                 }
                 // SS2
                 else if (b == (byte)ControlCode.SS2) {
@@ -220,6 +226,9 @@ namespace VelleDex {
                 // ESC
                 else if (b == (byte)ControlCode.ESC) {
                     HandleESC();
+                    CharTable[] gSets = { G0, G1, G2, G3 };
+                    GL = gSets[glSlot];
+                    GR = gSets[grSlot];
                 }
                 // CR
                 else if (b == (byte)ControlCode.APR) {
@@ -388,22 +397,27 @@ namespace VelleDex {
         private bool HandleESC(byte c0) {
             if (c0 == 0x6E) {        // LS2
                 this.GL = this.G2;
+                this.glSlot = 2;
                 return true;
             }
             else if (c0 == 0x6F) {   // LS3
                 this.GL = this.G3;
+                this.glSlot = 3;
                 return true;
             }
             else if (c0 == 0x7E) {   // LS1R
                 this.GR = this.G1;
+                this.grSlot = 1;
                 return true;
             }
             else if (c0 == 0x7D) {   // LS2R
                 this.GR = this.G2;
+                this.grSlot = 2;
                 return true;
             }
             else if (c0 == 0x7C) {   // LS3R
                 this.GR = this.G3;
+                this.grSlot = 3;
                 return true;
             }
             return false;

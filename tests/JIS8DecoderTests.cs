@@ -32,9 +32,11 @@ namespace VelleDex.Tests {
         [Fact]
         public void EscapeDesignations() {
             // ESC 28 4A: G0 alphanumeric; ESC 24 29 42: G1 kanji; ESC 24 28 20 41: G0 DRCS, dropped.
-            // A designation reaches GL at the next locking shift.
             Assert.Equal("A亜", Decode(0x1B, 0x28, 0x4A, 0x0F, 0x41, 0x1B, 0x24, 0x29, 0x42, 0x0E, 0x30, 0x21,
                                       0x1B, 0x24, 0x28, 0x20, 0x41, 0x0F, 0x41));
+            // A designation into the slot that GL or GR invokes is used at once: ESC 2A 31 puts
+            // katakana in G2, which GR invokes.
+            Assert.Equal("Aア", Decode(0x1B, 0x28, 0x4A, 0x41, 0x1B, 0x2A, 0x31, 0xA2));
             // ESC 2B 20 41: G3 DRCS by the 3-byte form, dropped under SS3.
             Assert.Equal("亜", Decode(0x1B, 0x2B, 0x20, 0x41, 0x1D, 0x22, 0x30, 0x21));
         }
