@@ -517,7 +517,7 @@ namespace VelleDex {
         internal abstract class CharTable {
             /// <summary>
             /// Tables are shared across all decoders and calls. A KanjiTable holding half a pair
-            /// keeps it into the next byte it receives, even in a later Decode call.
+            /// keeps it into the next byte it receives in the same Decode call.
             /// </summary>
             private static readonly Dictionary<CharTableCode, CharTable> dictionary;
             private static readonly CharTable defaultTable;
@@ -563,6 +563,13 @@ namespace VelleDex {
 
             internal static void Initialize() {
                 output = new StringBuilder();
+                // A half kanji pair that an earlier call left is dropped.
+                foreach (CharTable table in dictionary.Values) {
+                    KanjiTable kanji = table as KanjiTable;
+                    if (kanji != null) {
+                        kanji.buf[0] = 0x00;
+                    }
+                }
             }
 
             internal static void Append(String str) {
@@ -586,7 +593,7 @@ namespace VelleDex {
             // 漢字変換のためのエンコーディング
             private readonly Encoding encoding = Encoding.GetEncoding(20932);
             // 2バイトのバッファー
-            private byte[] buf = new byte[2];
+            internal byte[] buf = new byte[2];
 
             internal override void ProcessInput(byte b) {
                 if (b == 0x00) {

@@ -51,6 +51,8 @@ namespace VelleDex.Tests {
         [Fact]
         public void EachDecodeStartsFromTheInitialSets() {
             Assert.Equal("A", Decode(0x0E, 0x41));
+            // A half kanji pair at the end of one body is not carried into the next.
+            Assert.Equal("", Decode(0x30));
             Assert.Equal("亜", Decode(0x30, 0x21));
             Assert.Equal("A", Decode(0x1B, 0x28, 0x4A, 0x0F, 0x41));
             Assert.Equal("亜あ", Decode(0x30, 0x21, 0xA2));
